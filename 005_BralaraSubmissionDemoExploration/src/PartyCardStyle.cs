@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+namespace Bralara.SubmissionDemo.Exploration
+{
+    /// <summary>
+    /// Per-member card data for the end screen's party card row.
+    /// </summary>
+    [Serializable]
+    public sealed class PartyCardStyle
+    {
+        public string memberName;
+        public Sprite card;
+        public Vector2 boxOffset;
+        public Vector2 boxSize;
+    }
+}
