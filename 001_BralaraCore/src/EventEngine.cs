@@ -3,14 +3,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Bralara.Core
 {
-    /// <summary>条件判定の結果。ProbabilityFailedはターン消費なしで再抽選(ConsumedMarksへ記録しない)。</summary>
-    public enum Eligibility
-    {
-        Eligible,
-        ConditionNotMet,
-        ProbabilityFailed,
-    }
-
     /// <summary>
     /// イベント条件判定と効果適用。Unityオブジェクト非依存の純C#で、
     /// ランダム性は外部注入(呼び出し側のラムダで吸収、決定論テスト容易にする)。
