@@ -104,7 +104,7 @@ namespace Bralara
             {
                 // ダンジョンは入口から再開する
                 _state.DungeonRun = null;
-                _state.Time.Phase = TimePhase.Building;
+                _state.Time.Phase = TimePhase.Indoor;
                 SceneManager.LoadScene("DungeonScene");
             }
             else
@@ -185,7 +185,7 @@ namespace Bralara
         {
             // The return point stores the active scene name, so it must be made before LoadScene.
             _state.BuildingReturn = MakeReturnPoint(returnPos);
-            _state.Time.Phase = TimePhase.Building;
+            _state.Time.Phase = TimePhase.Indoor;
             SceneManager.LoadScene(sceneName);
         }
 
@@ -223,7 +223,7 @@ namespace Bralara
             _state.PendingBattle = null;
 
             // A wipe returns early, so HP and loot are not applied.
-            if (result.Outcome == BattleOutcome.Wipe)
+            if (result.Outcome == BattleOutcome.Lose)
             {
                 // 全滅時は帰還地点を捨てて運び出される
                 _state.FieldReturn = null;
@@ -233,7 +233,7 @@ namespace Bralara
                 {
                     // ダンジョン内なら入口へ戻す
                     DungeonSystem.ApplyWipe(_state, _data.Economy);
-                    _state.Time.Phase = TimePhase.Building;
+                    _state.Time.Phase = TimePhase.Indoor;
                     Notify("……気がつくと、入口まで運び出されていた。(6時間経過)");
                     SceneManager.LoadScene("DungeonScene");
                 }
@@ -250,7 +250,7 @@ namespace Bralara
             // HP is clamped to at least 1, so a battle that is not a wipe never leaves the player
             // at 0. Example: HP 10, delta -15, max 30 gives 1.
             _state.PlayerHp = Mathf.Clamp(_state.PlayerHp + result.PlayerHpDelta, 1, _state.PlayerMaxHp);
-            if (result.Outcome == BattleOutcome.Victory)
+            if (result.Outcome == BattleOutcome.Win)
             {
                 // req is null if EndBattle runs without a matching StartBattle, and then nothing
                 // is marked defeated.
@@ -285,7 +285,7 @@ namespace Bralara
             var back = _state.FieldReturn;
             // Any return scene other than the town counts as the Building phase. With no return
             // point the phase is still set, but no scene is loaded.
-            _state.Time.Phase = (back != null && back.SceneName != "ParaisoTownScene") ? TimePhase.Building : TimePhase.Field;
+            _state.Time.Phase = (back != null && back.SceneName != "ParaisoTownScene") ? TimePhase.Indoor : TimePhase.Field;
             if (back != null)
             {
                 _pendingSpawn = new Vector3(back.X, back.Y, back.Z);
@@ -296,7 +296,7 @@ namespace Bralara
         public void ExitTo(string sceneName, Vector3 position)
         {
             // Same phase rule as after a battle: only the town scene is Field.
-            _state.Time.Phase = sceneName == "ParaisoTownScene" ? TimePhase.Field : TimePhase.Building;
+            _state.Time.Phase = sceneName == "ParaisoTownScene" ? TimePhase.Field : TimePhase.Indoor;
             _pendingSpawn = position;
             SceneManager.LoadScene(sceneName);
         }
@@ -321,7 +321,7 @@ namespace Bralara
             _resultShown = true;
             _state.Chapter = 2;
             _state.DungeonRun = null;
-            _state.Time.Phase = TimePhase.Building;
+            _state.Time.Phase = TimePhase.Indoor;
             Notify("遺されたダンジョンの入口に立った。");
             SceneManager.LoadScene("DungeonScene");
         }
@@ -329,7 +329,7 @@ namespace Bralara
         /// <summary>第2章の進行中に、別フロアへスポーンさせるために同シーンを組み直す</summary>
         public void ReloadDungeon()
         {
-            _state.Time.Phase = TimePhase.Building;
+            _state.Time.Phase = TimePhase.Indoor;
             SceneManager.LoadScene("DungeonScene");
         }
 

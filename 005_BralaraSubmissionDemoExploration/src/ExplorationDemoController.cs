@@ -97,7 +97,7 @@ namespace Bralara.SubmissionDemo.Exploration
             Application.runInBackground = true;
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;
-            DemoRun run = DemoNavigation.EnsureRun(DemoSection.Exploration);
+            DemoRun run = DemoNavigation.EnsureRun(DemoSection.BeforeDeadline);
             // The starting state comes from the current run's section. This sets the clock to
             // 16.67 (16:40) or 14.5 (14:30).
             AfterDeadline = run.Section == DemoSection.AfterDeadline;
@@ -321,7 +321,7 @@ namespace Bralara.SubmissionDemo.Exploration
                     // Stored in the static field before the reload, so the retried scene shows it
                     // as a toast.
                     s_handbook = "手帳の記録\u3000少年F：期限は1日目。休む前に会う。";
-                    DemoNavigation.StartSection(DemoSection.Exploration);
+                    DemoNavigation.StartSection(DemoSection.BeforeDeadline);
                 }, DemoOverlay.EndVisual.LostF);
             yield break;
         }

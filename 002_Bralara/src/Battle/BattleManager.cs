@@ -201,11 +201,11 @@ namespace Bralara.Battle
             // as a win.
             if (_enemies.All(e => !e.Alive))
             {
-                Finish(BattleOutcome.Won);
+                Finish(BattleOutcome.Win);
             }
             else if (!Player.Alive)
             {
-                Finish(BattleOutcome.Lost);
+                Finish(BattleOutcome.Lose);
             }
         }
 
@@ -216,7 +216,7 @@ namespace Bralara.Battle
             if (_finished) return;
             _finished = true;
 
-            if (outcome == BattleOutcome.Won)
+            if (outcome == BattleOutcome.Win)
             {
                 Log("勝利した！");
                 var (items, food) = LootSystem.Roll(_enemyDefs, n => Random.Range(0, n));
@@ -229,7 +229,7 @@ namespace Bralara.Battle
                 }
                 if (food > 0) Log($"食料を見つけた！(+{food:0.##})");
             }
-            else if (outcome == BattleOutcome.Lost)
+            else if (outcome == BattleOutcome.Lose)
             {
                 Log("全滅してしまった…");
             }

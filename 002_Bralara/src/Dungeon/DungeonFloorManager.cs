@@ -1,5 +1,6 @@
 using Bralara.Core;
 using Bralara.Field;
+using Bralara.SubmissionDemo.Exploration;
 using UnityEngine;
 
 namespace Bralara.Dungeon
@@ -182,7 +183,7 @@ namespace Bralara.Dungeon
             var camGo = new GameObject("Main Camera") { tag = "MainCamera" };
             camGo.AddComponent<Camera>();
             camGo.AddComponent<AudioListener>();
-            camGo.AddComponent<FieldCameraController>().SetTarget(target);
+            camGo.AddComponent<DemoFollowCamera>().SetTarget(target);
         }
 
         private static Material SolidColor(Color color)
