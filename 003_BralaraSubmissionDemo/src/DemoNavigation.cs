@@ -62,6 +62,7 @@ namespace Bralara.SubmissionDemo
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             IsLoading = false;
+            if (scene.name == BattleScene) new GameObject("BattleDemo").AddComponent<Battle.BattleDemoManager>();
         }
     }
 

@@ -106,6 +106,12 @@ namespace UnityEngine.InputSystem
     }
 }
 
+namespace UnityEngine.InputSystem.UI
+{
+    /// <summary>The event system's input from the Input System; the stand-in EventSystem reads the keys itself.</summary>
+    public sealed class InputSystemUIInputModule : EventSystems.UIBehaviour { }
+}
+
 namespace UnityEngine.SceneManagement
 {
     public struct Scene

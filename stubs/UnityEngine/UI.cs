@@ -130,12 +130,19 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         Sprite _sprite;
         public Sprite sprite { get => _sprite; set { _sprite = value; SetVerticesDirty(); } }
         public Sprite overrideSprite => _sprite;
         public bool preserveAspect { get; set; }
         public float fillAmount { get; set; } = 1f;
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
     }
+
+    /// <summary>No layout engine: it finds nothing under a point.</summary>
+    public class GraphicRaycaster : UIBehaviour { }
 
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
