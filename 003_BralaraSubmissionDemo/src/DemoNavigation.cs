@@ -62,6 +62,8 @@ namespace Bralara.SubmissionDemo
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             IsLoading = false;
+            if (scene.name == MenuScene) new GameObject("DemoMenu").AddComponent<DemoMenu>();
+            if (scene.name == ExplorationScene) new GameObject("ExplorationScene").AddComponent<Exploration.ExplorationSceneBuilder>();
         }
     }
 

@@ -282,7 +282,7 @@ namespace Bralara.SubmissionDemo.Exploration
             s.effectDistance = new Vector2(d, -d);
         }
 
-        private static RectTransform Rect(Transform parent, string name, float x, float y, float w, float h)
+        internal static RectTransform Rect(Transform parent, string name, float x, float y, float w, float h)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));
             RectTransform r = go.GetComponent<RectTransform>();
@@ -294,7 +294,7 @@ namespace Bralara.SubmissionDemo.Exploration
             return r;
         }
 
-        private static Image Img(Transform parent, string name, Sprite sprite, Vector2 pos, Vector2 size)
+        internal static Image Img(Transform parent, string name, Sprite sprite, Vector2 pos, Vector2 size)
         {
             RectTransform r = Rect(parent, name, pos.x, pos.y, size.x, size.y);
             Image i = r.gameObject.AddComponent<Image>();

@@ -158,6 +158,12 @@ namespace UnityEngine
 
     public sealed class Font : Object { }
 
+    public static class Resources
+    {
+        /// <summary>A built-in asset such as the default font, as an empty object of that name.</summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object, new() => new T { name = path };
+    }
+
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
