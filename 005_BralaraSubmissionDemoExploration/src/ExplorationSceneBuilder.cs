@@ -23,6 +23,7 @@ namespace Bralara.SubmissionDemo.Exploration
             GameObject cam = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             cam.AddComponent<DemoFollowCamera>().SetTarget(player.transform);
 
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.InputSystem.UI.InputSystemUIInputModule));
             Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
 
             // HUD: the party row at the top right, the dial and time at the top left, the toast at the bottom.

@@ -107,7 +107,7 @@ namespace UnityEngine
         {
             var sb = new StringBuilder();
             foreach (var line in Drawn) sb.AppendLine(line);
-            foreach (var go in Hierarchy().Where(g => g.activeInHierarchy))
+            foreach (var go in Hierarchy().Where(g => g.activeInHierarchy && !Faded(g)))
             {
                 string text = null;
                 if (go.GetComponent<Text>() is Text t && t.enabled) text = t.text;
@@ -116,6 +116,13 @@ namespace UnityEngine
                 if (text.Trim().Length > 0) sb.AppendLine(text);
             }
             return sb.ToString();
+        }
+
+        /// <summary>Text drawn fully transparent, or under a CanvasGroup at alpha 0, shows nothing.</summary>
+        static bool Faded(GameObject go)
+        {
+            if (go.GetComponent<Graphic>() is Graphic g && g.color.a <= 0.01f) return true;
+            return go.transform.GetComponentInParent<CanvasGroup>() is CanvasGroup cg && cg.alpha <= 0.01f;
         }
 
         internal static string StripTags(string s) => Regex.Replace(s, "<[^>]*>", "");
@@ -223,6 +230,11 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                Log($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
+                return null;
+            }
             var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             Coroutines.Add(c);

@@ -36,6 +36,11 @@ namespace UnityEngine.EventSystems
 
         void OnEnable() => current = this;
 
+        void OnDisable()
+        {
+            if (current == this) current = null;
+        }
+
         public void SetSelectedGameObject(GameObject selected)
         {
             if (_selected == selected) return;
