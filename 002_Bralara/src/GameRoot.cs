@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Bralara.Battle;
 using Bralara.Core;
 using Bralara.Dungeon;
 using Bralara.Field;
@@ -350,9 +351,13 @@ namespace Bralara
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            // The battle scene gets no placement here. The dungeon scene gets a new
-            // DungeonFloorManager on every load, and the pending spawn is left untouched.
-            if (scene.name == "BattleScene") return;
+            // The battle scene gets a new BattleManager and the dungeon scene a new
+            // DungeonFloorManager on every load; for both the pending spawn is left untouched.
+            if (scene.name == "BattleScene")
+            {
+                new GameObject("BattleRoot").AddComponent<BattleManager>();
+                return;
+            }
 
             if (scene.name == "DungeonScene")
             {
