@@ -39,21 +39,9 @@ namespace Bralara.Field
                     building.transform.position = new Vector3(
                         cx - w * 0.5f + cellW * (x + 0.5f), height * 0.5f, cz - d * 0.5f + cellD * (z + 0.5f));
                     building.transform.localScale = new Vector3(cellW - 1.2f, height, cellD - 1.2f);
-                    SetColor(building, BuildingColor);
+                    TownArea.SetColor(building, BuildingColor);
                 }
             }
-        }
-
-        private static void SetColor(GameObject go, Color color)
-        {
-            var renderer = go.GetComponent<MeshRenderer>();
-            if (renderer == null) return;
-            var shader = Shader.Find("Universal Render Pipeline/Lit");
-            if (shader == null) shader = Shader.Find("Standard");
-            var mat = new Material(shader);
-            mat.SetColor("_BaseColor", color);
-            mat.color = color;
-            renderer.material = mat;
         }
     }
 }

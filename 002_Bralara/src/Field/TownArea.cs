@@ -91,7 +91,7 @@ namespace Bralara.Field
             }
         }
 
-        private static void SetColor(GameObject go, Color color)
+        internal static void SetColor(GameObject go, Color color)
         {
             var renderer = go.GetComponent<MeshRenderer>();
             if (renderer == null) return;
