@@ -1,4 +1,4 @@
-// The player's console: `Bralara.Player SCENE`, then one command a line on standard input.
+// The player's console, a stand-in for the Unity engine's host: `Bralara.Player SCENE`, then one command a line on standard input.
 using System;
 using System.IO;
 using Bralara.Player;
