@@ -73,7 +73,9 @@ namespace Bralara.Core
             string dungeonPath = Path.Combine(dataRoot, "Config", "dungeon.json");
             if (File.Exists(dungeonPath))
             {
-                store.Dungeon = JsonConvert.DeserializeObject<DungeonConfig>(File.ReadAllText(dungeonPath));
+                // Lists given in the file replace their defaults instead of being added to them.
+                store.Dungeon = JsonConvert.DeserializeObject<DungeonConfig>(File.ReadAllText(dungeonPath),
+                    new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
             }
 
             return store;

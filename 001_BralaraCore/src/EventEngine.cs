@@ -193,8 +193,8 @@ namespace Bralara.Core
             }
 
             CharacterStatus status = state.GetStatus(ch.id);
-            // Characters already Rescued or Hakobito cannot expire again.
-            if (status == CharacterStatus.Rescued || status == CharacterStatus.Hakobito)
+            // Characters already Rescued, Hakobito or Departed cannot expire again.
+            if (status == CharacterStatus.Rescued || status == CharacterStatus.Hakobito || status == CharacterStatus.Departed)
             {
                 return null;
             }

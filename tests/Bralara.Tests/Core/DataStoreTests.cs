@@ -38,6 +38,18 @@ namespace Bralara.Tests.Core
         }
 
         [Fact]
+        public void LoadAll_DungeonListsReplaceTheirDefaults()
+        {
+            using var dir = new TempDir();
+            dir.Write("Config/dungeon.json", @"{ ""escapeFloors"": [4, 8] }");
+
+            var cfg = DataStore.LoadAll(dir.Root).Dungeon;
+
+            Assert.Equal(new[] { 4, 8 }, cfg.escapeFloors);
+            Assert.False(DungeonSystem.IsEscapeFloor(cfg, 5));
+        }
+
+        [Fact]
         public void LoadAll_SkipsMissingFilesAndNullLists()
         {
             using var dir = new TempDir();

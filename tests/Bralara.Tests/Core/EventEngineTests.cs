@@ -163,7 +163,8 @@ namespace Bralara.Tests.Core
         [Theory]
         [InlineData(CharacterStatus.Rescued)]
         [InlineData(CharacterStatus.Hakobito)]
-        public void CheckDeadline_RescuedAndHakobitoNeverExpire(CharacterStatus status)
+        [InlineData(CharacterStatus.Departed)]
+        public void CheckDeadline_RescuedHakobitoAndDepartedNeverExpire(CharacterStatus status)
         {
             var state = new GameState();
             state.Characters["maria"] = status;
