@@ -79,9 +79,9 @@ namespace Bralara.Core
             {
                 return false;
             }
-            // This stores the deepest floor reached, not the current floor. Dying on floor 2 after
-            // reaching 5 records 5, and a depth of 0 becomes 1.
-            state.FallenAtFloor[characterId] = Math.Max(1, state.MaxDepthReached);
+            // This stores the floor of death; without an active run it falls back to the deepest
+            // floor reached, and a depth of 0 becomes 1.
+            state.FallenAtFloor[characterId] = Math.Max(1, state.DungeonRun?.CurrentFloor ?? state.MaxDepthReached);
             // The null-conditional lets this run when no dungeon session is active.
             state.DungeonRun?.AllyHp.Remove(characterId);
             return true;

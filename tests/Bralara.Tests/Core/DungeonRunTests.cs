@@ -46,7 +46,7 @@ namespace Bralara.Tests.Core
         }
 
         [Fact]
-        public void RecordFallen_OnceAtTheDeepestFloor_ThenDefeatFallenClearsIt()
+        public void RecordFallen_OnceAtTheFloorOfDeath_ThenDefeatFallenClearsIt()
         {
             var state = WithMaria();
             state.MaxDepthReached = 5;
@@ -54,14 +54,14 @@ namespace Bralara.Tests.Core
             DungeonSystem.Descend(state);
 
             Assert.True(DungeonSystem.RecordFallen(state, "maria"));
-            Assert.Equal(5, state.FallenAtFloor["maria"]);
+            Assert.Equal(2, state.FallenAtFloor["maria"]);
             Assert.Equal(CharacterStatus.Hakobito, state.GetStatus("maria"));
             Assert.DoesNotContain("maria", state.Party);
             Assert.Empty(state.DungeonRun.AllyHp);
 
             state.MaxDepthReached = 7;
             Assert.False(DungeonSystem.RecordFallen(state, "maria"));
-            Assert.Equal(5, state.FallenAtFloor["maria"]);
+            Assert.Equal(2, state.FallenAtFloor["maria"]);
 
             DungeonSystem.DefeatFallen(state, "maria");
             Assert.Empty(state.FallenAtFloor);
