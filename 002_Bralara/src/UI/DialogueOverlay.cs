@@ -36,12 +36,12 @@ namespace Bralara.UI
                 onComplete?.Invoke();
                 return;
             }
+            // The scale is restored on Close. Calling Show while open replaces the callback and
+            // keeps the scale saved when the dialogue opened.
+            if (_lines == null) _prevTimeScale = Time.timeScale;
             _lines = lines;
             _index = 0;
             _onComplete = onComplete;
-            // The scale is restored on Close. Calling Show while open replaces both the saved
-            // scale and the callback.
-            _prevTimeScale = Time.timeScale;
             Time.timeScale = 0f;
         }
 

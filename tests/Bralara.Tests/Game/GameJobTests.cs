@@ -269,6 +269,12 @@ namespace Bralara.Tests.Game
             Assert.InRange(state.DungeonRun.AllyHp["nino"], 1, 49);
             Assert.Null(s.Where("Fallen_ralph"));
             Assert.NotNull(s.Where("Fallen_maria"));
+
+            var line = new List<ScriptLine> { new ScriptLine { speaker = "―", text = "……" } };
+            DialogueOverlay.Instance.Show(line, null);
+            DialogueOverlay.Instance.Show(line, null);   // a second Show while one is open
+            s.Player.Press("space");
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]
