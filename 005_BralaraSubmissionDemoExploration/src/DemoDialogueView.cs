@@ -49,6 +49,9 @@ namespace Bralara.SubmissionDemo.Exploration
         public int LastChoice { get; private set; } = -1;
 
         private Coroutine _routine;
+        private Coroutine _bgmFadeOut;
+        private Coroutine _roomFadeOut;
+        private Coroutine _tremble;
 
         /// <summary>
         /// This is shared across all instances. Other code can read it to know whether any dialogue
@@ -254,6 +257,11 @@ namespace Bralara.SubmissionDemo.Exploration
             }
             if (bgmSource != null && bgmClip != null)
             {
+                // A fade-out left from the last scene would lower this loop and then stop it.
+                if (_bgmFadeOut != null)
+                {
+                    StopCoroutine(_bgmFadeOut);
+                }
                 bgmSource.clip = bgmClip;
                 bgmSource.loop = true;
                 bgmSource.volume = 0f;
@@ -262,6 +270,10 @@ namespace Bralara.SubmissionDemo.Exploration
             }
             if (roomSource != null && roomClip != null)
             {
+                if (_roomFadeOut != null)
+                {
+                    StopCoroutine(_roomFadeOut);
+                }
                 roomSource.clip = roomClip;
                 roomSource.loop = true;
                 roomSource.volume = 0f;
@@ -273,8 +285,8 @@ namespace Bralara.SubmissionDemo.Exploration
         private void EndScene()
         {
             // FadeAudio ignores null sources, so a scene without music ends without error.
-            StartCoroutine(FadeAudio(bgmSource, 0f, 1.2f));
-            StartCoroutine(FadeAudio(roomSource, 0f, 0.6f));
+            _bgmFadeOut = StartCoroutine(FadeAudio(bgmSource, 0f, 1.2f));
+            _roomFadeOut = StartCoroutine(FadeAudio(roomSource, 0f, 0.6f));
         }
 
         private Sprite Resolve(PortraitKey key)
@@ -542,6 +554,12 @@ namespace Bralara.SubmissionDemo.Exploration
                     // partner when it changes.
                     lastPartner = line.portrait;
                 }
+                // A tremble left from the last line would put the body text back where that line
+                // had it.
+                if (_tremble != null)
+                {
+                    StopCoroutine(_tremble);
+                }
                 SetFocus(choice, lastPartner, !string.IsNullOrEmpty(line.text));
                 // 一度近づいた相手は、そのあとも近いまま出る。
                 if (_approached)
@@ -610,7 +628,7 @@ namespace Bralara.SubmissionDemo.Exploration
                         speakerLife?.Punch(0.04f);
                         StartCoroutine(Shake(0.3f, 6f, 12f));
                         // 本文も小刻みに震わせる。
-                        StartCoroutine(Tremble(bodyText.rectTransform, 0.2f, 1f));
+                        _tremble = StartCoroutine(Tremble(bodyText.rectTransform, 0.2f, 1f));
                     }
                 }
                 else if (!string.IsNullOrEmpty(full) && !string.IsNullOrEmpty(line.speaker))

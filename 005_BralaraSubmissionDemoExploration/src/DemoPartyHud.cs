@@ -191,6 +191,8 @@ namespace Bralara.SubmissionDemo.Exploration
 
         public void Clear()
         {
+            // Stops pops still running on the cards destroyed below.
+            StopAllCoroutines();
             foreach (RectTransform card in _cards)
             {
                 if (card != null)

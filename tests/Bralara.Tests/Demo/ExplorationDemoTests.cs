@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Bralara.SubmissionDemo;
 using Bralara.SubmissionDemo.Exploration;
 using UnityEngine;
@@ -93,6 +94,18 @@ namespace Bralara.Tests.Demo
             Assert.NotNull(p.Where("Card_少年A"));
             Assert.NotNull(p.Where("MarkL"));
             Assert.NotNull(p.Where("MarkRest"));
+
+            var view = Object.FindFirstObjectByType<DemoDialogueView>();
+            var bgm = view.gameObject.AddComponent<AudioSource>();
+            view.ConfigureLife(null, null, null, null, null, bgm, null, null, null, null, new AudioClip(), null);
+            var line = new List<DialogueLineData> { new DialogueLineData { speaker = "少年A", text = "うん" } };
+            view.Show(line, () => view.Show(line, null));   // the next talk starts from onDone
+            p.Press("enter");
+            p.Wait(0.5f);
+            p.Press("enter");
+            p.Wait(1.5f);
+            Assert.True(DemoDialogueView.IsOpen);
+            Assert.True(bgm.isPlaying);
         }
 
         [Fact]
