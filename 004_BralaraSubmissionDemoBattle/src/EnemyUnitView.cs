@@ -30,6 +30,7 @@ namespace Bralara.SubmissionDemo.Battle
         float _seed;
         bool _homeSet;
         Vector2 _offset;
+        float _scale = 1f;
         float _dimK = 1f;
         Color _tint = Color.white;
 
@@ -81,10 +82,10 @@ namespace Bralara.SubmissionDemo.Battle
             var rt = figure.rectTransform;
             // Width moves opposite to height at 35% strength, so breathing reads as squash and
             // stretch: with breathAmount 0.011 the height moves ±1.1% and the width ∓0.385%.
-            rt.localScale = new Vector3(1f - breath * breathAmount * 0.35f, 1f + breath * breathAmount, 1f);
+            rt.localScale = new Vector3(1f - breath * breathAmount * 0.35f, 1f + breath * breathAmount, 1f) * _scale;
             rt.localRotation = Quaternion.Euler(0f, 0f, sway * swayDegrees);
-            // Position and tint are applied every frame from _offset and _tint, so the coroutines
-            // only set those fields and never touch the transform directly.
+            // Scale, position and tint are applied every frame from _scale, _offset and _tint, so
+            // the coroutines only set those fields and never touch the transform directly.
             rt.anchoredPosition = _home + _offset;
             var color = _tint * _dimK;
             // Dimming scales only RGB; alpha is kept so that SetDim cannot make the unit fade out.
@@ -157,7 +158,7 @@ namespace Bralara.SubmissionDemo.Battle
                 t += Time.deltaTime;
                 float k = Mathf.SmoothStep(0f, 1f, t / seconds);
                 _tint = new Color(1f, 1f, 1f, k);
-                figure.rectTransform.localScale = Vector3.one * Mathf.Lerp(1.12f, 1f, k);
+                _scale = Mathf.Lerp(1.12f, 1f, k);
                 if (shadow != null)
                 {
                     shadow.color = new Color(sh.r, sh.g, sh.b, sh.a * k);

@@ -21,6 +21,7 @@ namespace Bralara.SubmissionDemo.Battle
             public AudioClip[] variants = Array.Empty<AudioClip>();
             public float volume = 1f;
             public float pitch = 1f;
+            internal int last = -1;
         }
 
         public Layer[] layers = Array.Empty<Layer>();
@@ -28,8 +29,6 @@ namespace Bralara.SubmissionDemo.Battle
         public float pitchJitter = 0.04f;
         [Tooltip("音量の揺らぎ幅（0.2 で約 ±2dB）")]
         public float volumeJitter = 0.2f;
-
-        int _last = -1;
 
         public bool IsEmpty
         {
@@ -56,13 +55,13 @@ namespace Bralara.SubmissionDemo.Battle
                 if (layer == null || layer.variants.Length == 0) continue;
                 int pick = UnityEngine.Random.Range(0, layer.variants.Length);
                 // 2 つ以上ある層で、直前と同じに当たったら隣へずらす
-                if (layer.variants.Length > 1 && pick == _last)
+                if (layer.variants.Length > 1 && pick == layer.last)
                 {
                     pick = (pick + 1) % layer.variants.Length;
                 }
-                _last = pick;
+                layer.last = pick;
                 var clip = layer.variants[pick];
-                // A null slot still updates _last but plays nothing.
+                // A null slot still updates the layer's last pick but plays nothing.
                 if (clip == null) continue;
                 if (layer.delay > 0f)
                 {
