@@ -191,8 +191,6 @@ namespace Bralara.SubmissionDemo.Exploration
 
         public void Clear()
         {
-            // Stops pops still running on the cards destroyed below.
-            StopAllCoroutines();
             foreach (RectTransform card in _cards)
             {
                 if (card != null)
@@ -201,12 +199,9 @@ namespace Bralara.SubmissionDemo.Exploration
                 }
             }
             _cards.Clear();
-            if (_toast != null)
-            {
-                // Prevents a pending toast from reactivating or hiding the panel after the HUD has
-                // been reset.
-                StopCoroutine(_toast);
-            }
+            // Stops the pops still running on the destroyed cards, and prevents a pending toast
+            // from reactivating or hiding the panel after the HUD has been reset.
+            StopAllCoroutines();
             if (toastText != null)
             {
                 toastText.transform.parent.gameObject.SetActive(false);
