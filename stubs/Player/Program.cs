@@ -9,7 +9,7 @@ if (args.Length < 1)
     return 2;
 }
 string dataPath = Environment.GetEnvironmentVariable("BRALARA_DATA_PATH")
-    ?? Path.Combine(Directory.GetCurrentDirectory(), "002_Bralara");
+    ?? Path.Combine(Directory.GetCurrentDirectory(), "src", "Bralara");
 string savePath = Environment.GetEnvironmentVariable("BRALARA_PERSISTENT_DATA_PATH")
     ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bralara");
 Directory.CreateDirectory(savePath);
