@@ -30,12 +30,12 @@ namespace Bralara.Core
         /// </summary>
         public int? probability;
         public List<string> requiredFlags = new List<string>();
-        /// <summary>{"min":1,"present":["maria","ralph"]} など同行条件(P2拡張)。</summary>
+        /// <summary>{"min":1,"present":["maria","ralph"]} など同行条件(拡張用)。</summary>
         public JObject party;
         public List<string> requiredItems;
-        /// <summary>指定フラグが立った「今日」にのみ発火する(P2拡張)。</summary>
+        /// <summary>指定フラグが立った「今日」にのみ発火する(拡張用)。</summary>
         public string sameDayAsFlag;
-        /// <summary>"0:00-4:59" など発動禁止時間帯(P2拡張)。</summary>
+        /// <summary>"0:00-4:59" など発動禁止時間帯(拡張用)。</summary>
         public JToken forbiddenTime;
     }
 
@@ -55,7 +55,7 @@ namespace Bralara.Core
         /// </summary>
         public int timeCost;
         public List<string> setFlags = new List<string>();
-        /// <summary>選択肢(levelUp / shop / magicShop / return / cancel、P2拡張)。</summary>
+        /// <summary>選択肢(levelUp / shop / magicShop / return / cancel、拡張用)。</summary>
         public JToken choices;
     }
 

@@ -13,14 +13,14 @@ namespace Bralara.Core
         public int CurrentFloor = 1;
         /// <summary>同行者の現フロア残HP(開始時は最大HPで初期化)。</summary>
         public Dictionary<string, int> AllyHp = new Dictionary<string, int>();
-        /// <summary>"floor:symbolId" 形式で倒した燃出地を記録する(BLOCKING-2)。</summary>
+        /// <summary>倒した敵スロット("dgn_f{floor}_e{i}")と燃出地(FallenSpawnPrefix + キャラID)のIDを記録する。</summary>
         public HashSet<string> DefeatedSpawns = new HashSet<string>();
     }
 
     /// <summary>
-    /// 探索迷宮(P4-4)の進行ロジック。永続状態はGameStateに集約し、
+    /// 探索迷宮の進行ロジック。永続状態はGameStateに集約し、
     /// 本クラスは純粋ロジック(Unityオブジェクト非依存、テスト容易)。
-    /// BLOCKING-1(燃出地=大人一体) / BLOCKING-2(無限湧き禁止・HP丸戻し禁止=状態保持) 解消済み。
+    /// 燃出地=大人一体 / 無限湧き禁止・HP丸戻し禁止=状態保持。
     /// </summary>
     public static class DungeonSystem
     {
@@ -69,7 +69,7 @@ namespace Bralara.Core
 
         /// <summary>
         /// 同行者が死亡: 状態→Hakobito(パーティ除外)。
-        /// 死亡フロアを記録して燃出地を生成する(この時点では仲間データから除く、BLOCKING-1)。
+        /// 死亡フロアを記録して燃出地を生成する(この時点では仲間データから除く)。
         /// </summary>
         public static bool RecordFallen(GameState state, string characterId)
         {
@@ -89,7 +89,7 @@ namespace Bralara.Core
 
         /// <summary>
         /// 燃出地の成仏(戦闘勝利)。FallenAtFloorから該当を除去する。
-        /// 呼び出し側が Rescued+パーティ復帰を別途行う(BLOCKING-1)。
+        /// 呼び出し側が Rescued+パーティ復帰を別途行う。
         /// </summary>
         public static void DefeatFallen(GameState state, string characterId)
         {

@@ -54,7 +54,7 @@ namespace Bralara.Core
             }
 
             // An explicit JSON null behaves like an absent condition.
-            if (c.timeOfDay != null && !(c.timeOfDay.Type == JTokenType.Null) && !MatchesTimeOfDay(c.timeOfDay, state.Time))
+            if (c.timeOfDay != null && c.timeOfDay.Type != JTokenType.Null && !MatchesTimeOfDay(c.timeOfDay, state.Time))
             {
                 return Eligibility.ConditionNotMet;
             }

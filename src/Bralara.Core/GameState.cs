@@ -17,7 +17,7 @@ namespace Bralara.Core
         public int PlayerHp = 100;
         public int PlayerMaxHp = 100;
         public TimeSystem Time = new TimeSystem();
-        public float FoodGauge = 5f;
+        public float FoodGauge = FoodMax;
 
         /// <summary>アイテムID → 個数。</summary>
         public Dictionary<string, int> Items = new Dictionary<string, int>();
@@ -34,20 +34,20 @@ namespace Bralara.Core
         /// <summary>消費済みイベントID集合(再発火防止)。</summary>
         public HashSet<string> ConsumedMarks = new HashSet<string>();
 
-        /// <summary>撃破シンボルのID → 経過時間(再出現判定用)。</summary>
+        /// <summary>撃破シンボルのID → 撃破時の TotalMinutes(再出現判定用)。</summary>
         public Dictionary<string, float> DefeatedSymbols = new Dictionary<string, float>();
 
         /// <summary>現在の章。</summary>
         public int Chapter = 1;
 
-        // --- 探索迷宮 永続データ: 最深到達フロアと、キャラごとの死亡フロア(BLOCKING-1)。
+        // --- 探索迷宮 永続データ: 最深到達フロアと、キャラごとの死亡フロア。
         public int MaxDepthReached;
         /// <summary>
         /// characterId → floor recorded by RecordFallen; DefeatFallen removes the entry.
         /// </summary>
         public Dictionary<string, int> FallenAtFloor = new Dictionary<string, int>();
 
-        /// <summary>やり直し可能セッションの揮発データ(任意瞬間に破棄・再生成可能、BLOCKING-2解消)。</summary>
+        /// <summary>やり直し可能セッションの揮発データ(任意瞬間に破棄・再生成可能)。</summary>
         public DungeonRun DungeonRun;
 
         // --- シーン遷移を跨ぐデータ受け渡し用のフィールド ---

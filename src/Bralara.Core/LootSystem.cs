@@ -39,6 +39,6 @@ public static class LootSystem
     {
         foreach (var g in items) state.AddItem(g.id, g.count);
         // Food is capped at 5 and any excess is lost. For example, 4.5 plus 2 gives 5.
-        if (food > 0) state.FoodGauge = Math.Clamp(state.FoodGauge + food, 0f, 5f);
+        if (food > 0) state.FoodGauge = Math.Clamp(state.FoodGauge + food, 0f, GameState.FoodMax);
     }
 }

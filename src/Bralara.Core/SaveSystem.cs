@@ -72,7 +72,7 @@ namespace Bralara.Core
         /// Returns null when the file is absent, unreadable, holds the JSON literal null, or fails
         /// to restore.
         /// </summary>
-        public static GameState? TryLoad(string path) {
+        public static GameState TryLoad(string path) {
             if (!File.Exists(path)) return null;
             try {
                 var d = JsonConvert.DeserializeObject<SaveData>(File.ReadAllText(path));
