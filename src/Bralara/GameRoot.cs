@@ -263,9 +263,9 @@ namespace Bralara
                         // Inside the dungeon, defeats are kept in the current run. Keys with the
                         // "fallen:" prefix also pass the rest of the key to DefeatFallen.
                         _state.DungeonRun.DefeatedSpawns.Add(defeatedKey);
-                        if (defeatedKey.StartsWith("fallen:"))
+                        if (defeatedKey.StartsWith(DungeonSystem.FallenSpawnPrefix))
                             DungeonSystem.DefeatFallen(_state,
-                                defeatedKey.Substring("fallen:".Length));
+                                defeatedKey.Substring(DungeonSystem.FallenSpawnPrefix.Length));
                     }
                     else
                     {
@@ -284,7 +284,7 @@ namespace Bralara
             }
 
             var back = _state.FieldReturn;
-            // Any return scene other than the town counts as the Building phase. With no return
+            // Any return scene other than the town counts as the Indoor phase. With no return
             // point the phase is still set, but no scene is loaded.
             _state.Time.Phase = (back != null && back.SceneName != "ParaisoTownScene") ? TimePhase.Indoor : TimePhase.Field;
             if (back != null)

@@ -30,13 +30,13 @@ namespace Bralara
         /// <summary>
         /// Reads GameRoot.State on every access, so a GameRoot must exist.
         /// </summary>
-        private static TimeSystem Time_ => GameRoot.State.Time;
+        private static TimeSystem Clock => GameRoot.State.Time;
 
-        public int DaysRemaining => Time_.DaysRemaining;
-        public bool IsNight => Time_.IsNight;
+        public int DaysRemaining => Clock.DaysRemaining;
+        public bool IsNight => Clock.IsNight;
 
         /// <summary>休息拠点から呼ばれる</summary>
-        public void Sleep() => Time_.Sleep();
+        public void Sleep() => Clock.Sleep();
 
         private void Start()
         {
@@ -63,10 +63,10 @@ namespace Bralara
         private void UpdateUI()
         {
             if (_timeText != null)
-                _timeText.text = $"{Time_.Hour:D2}:{Time_.Minute:D2}";
+                _timeText.text = $"{Clock.Hour:D2}:{Clock.Minute:D2}";
 
             if (_daysText != null)
-                _daysText.text = $"残り{Time_.DaysRemaining}日";
+                _daysText.text = $"残り{Clock.DaysRemaining}日";
 
             if (_dayNightIcon != null)
                 _dayNightIcon.sprite = IsNight ? _nightSprite : _daytimeSprite;

@@ -69,20 +69,20 @@ namespace Bralara.Battle
                 string name = GameRoot.Data.Characters.TryGetValue(m, out var cd) ? cd.name : m;
                 // A companion with no entry in the run, or with no run at all, starts at full 50
                 // HP.
-                int hpCur = run != null && run.AllyHp.TryGetValue(m, out var h) ? h : 50;
+                int hpCur = run != null && run.AllyHp.TryGetValue(m, out var h) ? h : DungeonSystem.AllyMaxHp;
                 _allies.Add(new Combatant
                 {
                     Name = name, CharacterId = m,
-                    Hp = hpCur, MaxHp = 50, Atk = 8, Def = 2,
+                    Hp = hpCur, MaxHp = DungeonSystem.AllyMaxHp, Atk = 8, Def = 2,
                 });
             }
 
             // 敵(ハコビト or 倒れた仲間)
-            if (req.EnemyGroupId != null && req.EnemyGroupId.StartsWith("grp_fallen:"))
+            if (req.EnemyGroupId != null && req.EnemyGroupId.StartsWith(DungeonSystem.FallenGroupPrefix))
             {
                 // The text after the prefix is a character id; the fight is one enemy using the
                 // dungeon's fallen stats.
-                string fid = req.EnemyGroupId.Substring("grp_fallen:".Length);
+                string fid = req.EnemyGroupId.Substring(DungeonSystem.FallenGroupPrefix.Length);
                 var dc = GameRoot.Data.Dungeon;
                 string fname = GameRoot.Data.Characters.TryGetValue(fid, out var fcd) ? fcd.name : fid;
                 _enemies.Add(new Combatant
@@ -273,32 +273,32 @@ namespace Bralara.Battle
         private void OnGUI()
         {
             const int panelW = 500;
-            int cx = Screen.width;
+            int screenW = Screen.width;
 
             // --- 敵パネル ---
-            GUI.Box(new Rect(cx / 2f - panelW / 2, 40, panelW, 30 + 24 * _enemies.Count), "― 敵 ―");
+            GUI.Box(new Rect(screenW / 2f - panelW / 2, 40, panelW, 30 + 24 * _enemies.Count), "― 敵 ―");
             for (int i = 0; i < _enemies.Count; i++)
             {
                 var e = _enemies[i];
-                GUI.Label(new Rect(cx / 2f - panelW / 2 + 20, 66 + 24 * i, panelW - 40, 22),
+                GUI.Label(new Rect(screenW / 2f - panelW / 2 + 20, 66 + 24 * i, panelW - 40, 22),
                           e.Alive ? $"{e.Name}  HP {e.Hp}/{e.MaxHp}" : $"{e.Name}  ✕");
             }
 
             // --- 味方パネル ---
-            int top2 = 90 + 24 * _enemies.Count;
-            GUI.Box(new Rect(cx / 2f - panelW / 2, top2, panelW, 30 + 24 * _allies.Count), "― 味方 ―");
+            int allyTop = 90 + 24 * _enemies.Count;
+            GUI.Box(new Rect(screenW / 2f - panelW / 2, allyTop, panelW, 30 + 24 * _allies.Count), "― 味方 ―");
             for (int i = 0; i < _allies.Count; i++)
             {
                 var a = _allies[i];
-                GUI.Label(new Rect(cx / 2f - panelW / 2 + 20, top2 + 26 + 24 * i, panelW - 40, 22),
+                GUI.Label(new Rect(screenW / 2f - panelW / 2 + 20, allyTop + 26 + 24 * i, panelW - 40, 22),
                           $"{a.Name}  HP {a.Hp}/{a.MaxHp}" + (a.IsPlayer ? "" : "(自動)"));
             }
 
             // --- ログ ---
-            int logTop = top2 + 30 + 10 + 24 * _allies.Count;
-            GUI.Box(new Rect(cx / 2f - panelW / 2, logTop, panelW, 26 + 18 * _log.Count), "");
+            int logTop = allyTop + 30 + 10 + 24 * _allies.Count;
+            GUI.Box(new Rect(screenW / 2f - panelW / 2, logTop, panelW, 26 + 18 * _log.Count), "");
             for (int i = 0; i < _log.Count; i++)
-                GUI.Label(new Rect(cx / 2f - panelW / 2 + 16, logTop + 8 + 18 * i, panelW - 30, 18), _log[i]);
+                GUI.Label(new Rect(screenW / 2f - panelW / 2 + 16, logTop + 8 + 18 * i, panelW - 30, 18), _log[i]);
 
             // Panels stay visible while the result is pending, but commands are hidden so no more
             // input is taken.
@@ -308,9 +308,9 @@ namespace Bralara.Battle
             float btnY = Screen.height - 60;
             if (!_itemMenuOpen)
             {
-                if (GUI.Button(new Rect(cx / 2f - 240, btnY, 150, 40), "たたかう")) CommandFight();
-                if (GUI.Button(new Rect(cx / 2f - 75, btnY, 150, 40), "どうぐ")) _itemMenuOpen = true;
-                if (GUI.Button(new Rect(cx / 2f + 90, btnY, 150, 40), "にげる")) CommandFlee();
+                if (GUI.Button(new Rect(screenW / 2f - 240, btnY, 150, 40), "たたかう")) CommandFight();
+                if (GUI.Button(new Rect(screenW / 2f - 75, btnY, 150, 40), "どうぐ")) _itemMenuOpen = true;
+                if (GUI.Button(new Rect(screenW / 2f + 90, btnY, 150, 40), "にげる")) CommandFlee();
             }
             else
             {
@@ -322,7 +322,7 @@ namespace Bralara.Battle
                 float ty = btnY - 44 * usable.Count - 8;
                 foreach (var (def, count) in usable)
                 {
-                    if (GUI.Button(new Rect(cx / 2f - 160, ty, 320, 38),
+                    if (GUI.Button(new Rect(screenW / 2f - 160, ty, 320, 38),
                                    $"{def.name} ×{count}(HP+{def.heal})"))
                     {
                         CommandItem(def);
@@ -331,8 +331,8 @@ namespace Bralara.Battle
                     }
                     ty += 44;
                 }
-                if (usable.Count == 0) GUI.Label(new Rect(cx / 2f - 160, ty - 30, 320, 24), "使える道具がない");
-                if (GUI.Button(new Rect(cx / 2f - 160, btnY, 320, 38), "もどる")) _itemMenuOpen = false;
+                if (usable.Count == 0) GUI.Label(new Rect(screenW / 2f - 160, ty - 30, 320, 24), "使える道具がない");
+                if (GUI.Button(new Rect(screenW / 2f - 160, btnY, 320, 38), "もどる")) _itemMenuOpen = false;
             }
         }
     }

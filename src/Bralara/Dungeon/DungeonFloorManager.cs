@@ -148,7 +148,7 @@ namespace Bralara.Dungeon
                 {
                     continue;
                 }
-                string slot = "fallen:" + pair.Key;
+                string slot = DungeonSystem.FallenSpawnPrefix + pair.Key;
                 if (run.DefeatedSpawns.Contains(slot))
                 {
                     continue; // 解放済み
@@ -158,7 +158,7 @@ namespace Bralara.Dungeon
                 var pos = new Vector3(-1.5f + fallenIndex * 2f, 1f, 20f + fallenIndex * 2.5f);
                 var go = Capsule("Fallen_" + pair.Key, pos, new Color(0.62f, 0.1f, 0.1f));
                 var enemy = go.AddComponent<DungeonEnemy>();
-                enemy.Init(slot, "grp_fallen:" + pair.Key, pair.Key);
+                enemy.Init(slot, DungeonSystem.FallenGroupPrefix + pair.Key, pair.Key);
                 fallenIndex++;
             }
         }

@@ -129,28 +129,28 @@ namespace Bralara.Field
         /// </summary>
         private void GenerateBoundaryWalls()
         {
-            const float halfWidth = 25.400002f;
+            const float halfWidth = 25.4f;
             const float halfDepth = 13f;
             const float wallHeight = 6f;
             const float wallThickness = 1f;
 
-            var wall = new GameObject("BoundaryWalls");
-            wall.transform.SetParent(transform, false);
+            var walls = new GameObject("BoundaryWalls");
+            walls.transform.SetParent(transform, false);
 
             //   東の壁
-            AddWall(wall.transform, new Vector3(halfWidth + wallThickness * 0.5f, wallHeight * 0.5f, 0f),
+            AddWall(walls.transform, new Vector3(halfWidth + wallThickness * 0.5f, wallHeight * 0.5f, 0f),
                 new Vector3(wallThickness, wallHeight, halfDepth * 2f + wallThickness * 2f));
 
             //   西の壁
-            AddWall(wall.transform, new Vector3(-halfWidth - wallThickness * 0.5f, wallHeight * 0.5f, 0f),
+            AddWall(walls.transform, new Vector3(-halfWidth - wallThickness * 0.5f, wallHeight * 0.5f, 0f),
                 new Vector3(wallThickness, wallHeight, halfDepth * 2f + wallThickness * 2f));
 
             //   北の壁
-            AddWall(wall.transform, new Vector3(0f, wallHeight * 0.5f, halfDepth + wallThickness * 0.5f),
+            AddWall(walls.transform, new Vector3(0f, wallHeight * 0.5f, halfDepth + wallThickness * 0.5f),
                 new Vector3(halfWidth * 2f, wallHeight, wallThickness));
 
             //   南の壁
-            AddWall(wall.transform, new Vector3(0f, wallHeight * 0.5f, -halfDepth - wallThickness * 0.5f),
+            AddWall(walls.transform, new Vector3(0f, wallHeight * 0.5f, -halfDepth - wallThickness * 0.5f),
                 new Vector3(halfWidth * 2f, wallHeight, wallThickness));
         }
 
@@ -160,10 +160,10 @@ namespace Bralara.Field
         /// </summary>
         private void AddWall(Transform parent, Vector3 pos, Vector3 size)
         {
-            var w = new GameObject("Wall");
-            w.transform.SetParent(parent, false);
-            w.transform.position = pos;
-            w.AddComponent<BoxCollider>().size = size;
+            var wall = new GameObject("Wall");
+            wall.transform.SetParent(parent, false);
+            wall.transform.position = pos;
+            wall.AddComponent<BoxCollider>().size = size;
         }
 
         /// <summary>地面を北・中・南の3枚に分けて敷く。</summary>
