@@ -81,7 +81,7 @@ namespace Bralara.SubmissionDemo
         // WM_SIZING gives the drag rectangle plus the edge being dragged; adjust the opposite edge so the rectangle keeps aspect.
         private static void Constrain(IntPtr hWnd, int edge, IntPtr rectPtr)
         {
-            var wr = Marshal.PtrToStructure<RECT>(rectPtr);
+            var drag = Marshal.PtrToStructure<RECT>(rectPtr);
             GetWindowRect(hWnd, out var win);
             GetClientRect(hWnd, out var client);
             // Client rect starts at 0,0, so right and bottom are the client size and the
@@ -89,8 +89,8 @@ namespace Bralara.SubmissionDemo
             int borderW = (win.right - win.left) - client.right;
             int borderH = (win.bottom - win.top) - client.bottom;
 
-            int contentW = wr.right - wr.left - borderW;
-            int contentH = wr.bottom - wr.top - borderH;
+            int contentW = drag.right - drag.left - borderW;
+            int contentH = drag.bottom - drag.top - borderH;
             // Dragging only top or bottom sets the height, so width follows; every other edge
             // drives height. A 1600 pixel wide content area gives 900 high.
             if (edge == WMSZ_TOP || edge == WMSZ_BOTTOM) contentW = Mathf.RoundToInt(contentH * Aspect);
@@ -102,15 +102,15 @@ namespace Bralara.SubmissionDemo
             {
                 // Left-side drags keep the right edge fixed and grow downward, so the bottom-left
                 // corner follows the cursor horizontally only.
-                case WMSZ_LEFT: case WMSZ_BOTTOMLEFT: wr.left = wr.right - newW; wr.bottom = wr.top + newH; break;
-                case WMSZ_TOPLEFT: wr.left = wr.right - newW; wr.top = wr.bottom - newH; break;
-                case WMSZ_TOP: case WMSZ_TOPRIGHT: wr.right = wr.left + newW; wr.top = wr.bottom - newH; break;
+                case WMSZ_LEFT: case WMSZ_BOTTOMLEFT: drag.left = drag.right - newW; drag.bottom = drag.top + newH; break;
+                case WMSZ_TOPLEFT: drag.left = drag.right - newW; drag.top = drag.bottom - newH; break;
+                case WMSZ_TOP: case WMSZ_TOPRIGHT: drag.right = drag.left + newW; drag.top = drag.bottom - newH; break;
                 // Right, bottom and bottom-right drags anchor the top-left corner.
-                default: wr.right = wr.left + newW; wr.bottom = wr.top + newH; break;
+                default: drag.right = drag.left + newW; drag.bottom = drag.top + newH; break;
             }
             // Writing the rectangle back through lParam is how WM_SIZING changes the size being
             // applied.
-            Marshal.StructureToPtr(wr, rectPtr, false);
+            Marshal.StructureToPtr(drag, rectPtr, false);
         }
 
         [DllImport("user32.dll")]

@@ -140,14 +140,14 @@ namespace Bralara.SubmissionDemo.Battle
                 BoyF.Sp -= 2;
                 // Enemy is the Hakobito, and a non-water hit on it deals 1, so the companion's
                 // AutoPower of 10 only ever lands as 1 damage.
-                int adealt = DamageOf(BoyF.AutoPower, WeaponAttribute.None, Enemy);
-                Enemy.Hp = Math.Max(0, Enemy.Hp - adealt);
+                int allyDmg = DamageOf(BoyF.AutoPower, WeaponAttribute.None, Enemy);
+                Enemy.Hp = Math.Max(0, Enemy.Hp - allyDmg);
                 events.Add(new BattleEvent
                 {
                     Kind = BattleEventKind.AllyAttack,
                     Actor = BoyF,
                     Target = Enemy,
-                    Damage = adealt,
+                    Damage = allyDmg,
                 });
             }
 

@@ -19,10 +19,7 @@ namespace Bralara.SubmissionDemo.Battle
         Conversion,
         Strike
     }
-}
 
-namespace Bralara.SubmissionDemo.Battle
-{
     /// <summary>戦闘に立つ 1 人。味方・敵のどちらの側にも置ける。</summary>
     public sealed class Combatant
     {

@@ -40,10 +40,8 @@ namespace Bralara.SubmissionDemo.Battle
         {
             foreach (var entry in entries)
             {
-                // A per-iteration copy is captured so that each relay reports its own entry's id.
-                var e = entry;
                 SelectionRelay.Attach(entry.button.gameObject,
-                    _ => SetSelected(e.id));
+                    _ => SetSelected(entry.id));
             }
             // 縦一列。上下の端は輪にして結ぶ。
             for (int i = 0; i < entries.Length; i++)

@@ -31,7 +31,7 @@ namespace Bralara.SubmissionDemo.Battle
         bool _homeSet;
         Vector2 _offset;
         float _scale = 1f;
-        float _dimK = 1f;
+        float _dim = 1f;
         Color _tint = Color.white;
 
         public Combatant Bound { get; private set; }
@@ -87,7 +87,7 @@ namespace Bralara.SubmissionDemo.Battle
             // Scale, position and tint are applied every frame from _scale, _offset and _tint, so
             // the coroutines only set those fields and never touch the transform directly.
             rt.anchoredPosition = _home + _offset;
-            var color = _tint * _dimK;
+            var color = _tint * _dim;
             // Dimming scales only RGB; alpha is kept so that SetDim cannot make the unit fade out.
             color.a = _tint.a;
             figure.color = color;
@@ -151,7 +151,7 @@ namespace Bralara.SubmissionDemo.Battle
         {
             // The shadow's authored colour is saved so that its alpha can be ramped and then
             // restored exactly.
-            Color sh = shadow != null ? shadow.color : Color.white;
+            Color shadowColor = shadow != null ? shadow.color : Color.white;
             float t = 0f;
             while (t < seconds)
             {
@@ -161,17 +161,17 @@ namespace Bralara.SubmissionDemo.Battle
                 _scale = Mathf.Lerp(1.12f, 1f, k);
                 if (shadow != null)
                 {
-                    shadow.color = new Color(sh.r, sh.g, sh.b, sh.a * k);
+                    shadow.color = new Color(shadowColor.r, shadowColor.g, shadowColor.b, shadowColor.a * k);
                 }
                 yield return null;
             }
             _tint = Color.white;
-            if (shadow != null) shadow.color = sh;
+            if (shadow != null) shadow.color = shadowColor;
         }
 
         public void SetDim(float k)
         {
-            _dimK = k;
+            _dim = k;
         }
 
         /// <summary>数値などを頭上に出し、跳ねてから浮き上がりつつ消える。</summary>

@@ -28,9 +28,8 @@ namespace Bralara.SubmissionDemo.Battle
         {
             foreach (var r in rows)
             {
-                var row = r;
                 SelectionRelay.Attach(r.button.gameObject,
-                    _ => Highlight(row.button));
+                    _ => Highlight(r.button));
             }
             SelectionRelay.Attach(backButton.gameObject,
                 _ => Highlight(backButton));

@@ -38,8 +38,8 @@ namespace Bralara.SubmissionDemo.Exploration
         [SerializeField] private AudioClip impactClip;
         [SerializeField] private AudioClip bgmClip;
         [SerializeField] private AudioClip roomClip;
-        [SerializeField] private UnityEngine.Rect eyeBoxBoyA = new UnityEngine.Rect(0.28f, 0.238f, 0.24f, 0.058f);
-        [SerializeField] private UnityEngine.Rect eyeBoxBoyF = new UnityEngine.Rect(0.2f, 0.222f, 0.2f, 0.07f);
+        [SerializeField] private Rect eyeBoxBoyA = new Rect(0.28f, 0.238f, 0.24f, 0.058f);
+        [SerializeField] private Rect eyeBoxBoyF = new Rect(0.2f, 0.222f, 0.2f, 0.07f);
         private bool _protagonistGone;
         private bool _approached;
         private const float ApproachScale = 0.06f;

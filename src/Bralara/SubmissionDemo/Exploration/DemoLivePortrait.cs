@@ -161,12 +161,12 @@ namespace Bralara.SubmissionDemo.Exploration
         public void Offset(float ny, float xFromCenter, float yFromBottom, float height,
             out float dx, out float dy)
         {
-            float below = Mathf.Clamp01((ny - 0.08f) / 0.92f);
-            below *= below;
+            float swayWeight = Mathf.Clamp01((ny - 0.08f) / 0.92f);
+            swayWeight *= swayWeight;
             float t = _time * Mathf.PI * 2f;
             float sway = 0.6f * Mathf.Sin(t / swayPeriod + _phase - ny * swayLag)
                 + 0.5f * Mathf.Sin(t / swayPeriod2 + _phase * 1.7f - ny * swayLag * 0.6f);
-            dx = height * swayAmplitude * sway * below;
+            dx = height * swayAmplitude * sway * swayWeight;
 
             float breathe = 0.5f - 0.5f * Mathf.Cos(t / breathPeriod + _phase * 0.3f);
             float surge = 1f;

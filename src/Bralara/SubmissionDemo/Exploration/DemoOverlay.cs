@@ -108,9 +108,9 @@ namespace Bralara.SubmissionDemo.Exploration
                     savedFont[i] = texts[i].fontSize;
                 }
             }
-            DemoOverlay.PlaceText(title, 330, 120, 56);
-            DemoOverlay.PlaceText(subtitle, 470, 80, 36);
-            DemoOverlay.PlaceText(hint, 720, 60, 26);
+            PlaceText(title, 330, 120, 56);
+            PlaceText(subtitle, 470, 80, 36);
+            PlaceText(hint, 720, 60, 26);
             SetTexts("移動　W A S D ／ 矢印キー", "決定　Enter　　　　選択画面へ　Esc", "どれかキーを押すと、はじまります");
             // Waits one frame so the press that opened this screen is not read as dismissing it.
             yield return null;
@@ -129,7 +129,7 @@ namespace Bralara.SubmissionDemo.Exploration
             float ft = 0f;
             var cols = new[] { title, subtitle, hint };
             var start = new Color[3];
-            for (int i = 0; i < 3; i++) start[i] = cols[i] != null ? cols[i].color : UnityEngine.Color.white;
+            for (int i = 0; i < 3; i++) start[i] = cols[i] != null ? cols[i].color : Color.white;
             while (ft < 0.3f)
             {
                 ft += Time.unscaledDeltaTime;

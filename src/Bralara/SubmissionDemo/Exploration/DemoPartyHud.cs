@@ -66,7 +66,7 @@ namespace Bralara.SubmissionDemo.Exploration
 
         /// <summary>探索シーンが組んだUIを受け取る。</summary>
         public void Configure(RectTransform party, float scale, List<PartyCardStyle> cardSlots, Image dialImage, Sprite before, Sprite after, Text time, RectTransform hand,
-            Text objective, Text deadline, Text toast, Font f, Font heavy, Sprite rested = null)
+            Text objective, Text deadline, Text toast, Font regular, Font heavy, Sprite rested = null)
         {
             dialRested = rested;
             partyRoot = party;
@@ -80,7 +80,7 @@ namespace Bralara.SubmissionDemo.Exploration
             objectiveText = objective;
             deadlineText = deadline;
             toastText = toast;
-            font = f;
+            font = regular;
             heavyFont = heavy;
         }
 

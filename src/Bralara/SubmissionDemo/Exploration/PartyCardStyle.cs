@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Bralara.SubmissionDemo.Exploration
 {
     /// <summary>
-    /// Per-member card data for the end screen's party card row.
+    /// Per-member card data for the HUD's party card row.
     /// </summary>
     [Serializable]
     public sealed class PartyCardStyle
